@@ -205,6 +205,9 @@ public class Player : MonoBehaviour
 			Input.GetAxisRaw(playerString + "H2"),
 			Input.GetAxisRaw(playerString + "V2"));
 		
+		if(Input.GetButtonDown(actionString))
+			this.StealthMode = !this.StealthMode;
+		
 		float currentWalkingSpeed = 
 			this.stealthMode ? this.stealthModeSpeed : this.normalWalkingSpeed;
 		
@@ -544,6 +547,17 @@ public class Player : MonoBehaviour
 	
 	public void DamagedByBullet(Vector2 knockback, float stun)
 	{
+		rigidbody.AddForce(knockback);
+		
+		if(this.immuneAgainstStunTime <= 0
+			&& stun > 0)
+		{
+			this.StunTime = stun;
+			// Immunity lasts for the stun plus the current immunity value.
+			this.immuneAgainstStunTime = stun + this.immuneAgainstStunTime;
+		
+			GameManager.Instance.CreateActionText("Stunned!", this);
+		}
 	}
 	
 	public void DamagedByLaser(Vector3 hitPosition, 
@@ -557,17 +571,7 @@ public class Player : MonoBehaviour
 		StartCoroutine(CountDownVisibilityStack(
 			this.laserHitEnemyVisibleTime));
 		
-		rigidbody.AddForce(knockback);
-		
-		if(this.immuneAgainstStunTime <= 0
-			&& stun > 0)
-		{
-			this.StunTime = stun;
-			// Immunity lasts for the stun plus the current immunity value.
-			this.immuneAgainstStunTime = stun + this.immuneAgainstStunTime;
-		
-			GameManager.Instance.CreateActionText("Stunned!", this);
-		}
+		DamagedByBullet(knockback, stun);
 		
 		
 		// The minus text and sound play only when there was a point to lose.
