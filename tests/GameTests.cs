@@ -243,7 +243,8 @@ public class GameTests
 		Assert.Single(All<ParticleSystemOneShot>());
 		Type("5*");
 		Assert.Equal(1.75f, P(1).LaserCooldownVisualScaleX, 0.01f);
-		Assert.InRange(P(1).laserLine.startWidth, 0.01f, 0.29f);
+		// Half the visible time left, eased out: 0.75 of the start width.
+		Assert.Equal(0.225f, P(1).laserLine.startWidth, 0.001f);
 		Type("10*");
 		Assert.False(P(1).laserLine.enabled);
 		Assert.Empty(All<ParticleSystemOneShot>());

@@ -47,17 +47,17 @@ namespace UnityEngine
 		public static void Frame(string input)
 		{
 			Input.Set(input);
-			if (pendingLevel != null)
+			if(pendingLevel != null)
 				Load();
-			foreach (Routine routine in routines.ToList())
-				if (routine.owner.destroyed || ((routine.wait -= Time.deltaTime) <= 0.0001f && !Advance(routine)))
+			foreach(Routine routine in routines.ToList())
+				if(routine.owner.destroyed || ((routine.wait -= Time.deltaTime) <= 0.0001f && !Advance(routine)))
 					routines.Remove(routine);
-			foreach (MonoBehaviour behaviour in Live(typeof(MonoBehaviour)))
-				if (started.Add(behaviour))
+			foreach(MonoBehaviour behaviour in Live(typeof(MonoBehaviour)))
+				if(started.Add(behaviour))
 					Send(behaviour, "Start");
 			Physics.Step();
-			foreach (MonoBehaviour behaviour in Live(typeof(MonoBehaviour)))
-				if (started.Contains(behaviour))
+			foreach(MonoBehaviour behaviour in Live(typeof(MonoBehaviour)))
+				if(started.Contains(behaviour))
 					Send(behaviour, "Update");
 			clock += Time.deltaTime;
 			EndFrame();
@@ -65,16 +65,16 @@ namespace UnityEngine
 
 		static void EndFrame()
 		{
-			foreach (GameObject gameObject in doomed.ToList())
+			foreach(GameObject gameObject in doomed.ToList())
 				Remove(gameObject);
 			doomed.Clear();
 		}
 
-		// A level asked for in a frame replaces the scene at the start of the next one.
+		// A level asked for in a frame replaces the scene between that frame and the next.
 		static void Load()
 		{
-			foreach (GameObject gameObject in scene.ToList())
-				if (!Kept(gameObject))
+			foreach(GameObject gameObject in scene.ToList())
+				if(!Kept(gameObject))
 					Remove(gameObject);
 			LoadedLevel = pendingLevel;
 			pendingLevel = null;
@@ -92,13 +92,17 @@ namespace UnityEngine
 
 		static void Remove(GameObject gameObject)
 		{
-			if (gameObject.destroyed)
+			if(gameObject.destroyed)
 				return;
-			foreach (Transform child in gameObject.transform)
+			foreach(Transform child in gameObject.transform)
 				Remove(child.gameObject);
 			gameObject.transform.parent?.children.Remove(gameObject.transform);
 			gameObject.destroyed = true;
-			gameObject.components.ForEach(component => component.destroyed = true);
+			foreach(Component component in gameObject.components)
+			{
+				component.destroyed = true;
+				started.Remove(component);
+			}
 			scene.Remove(gameObject);
 		}
 
@@ -110,11 +114,11 @@ namespace UnityEngine
 
 		internal static void Enter(List<GameObject> gameObjects)
 		{
-			foreach (GameObject gameObject in gameObjects)
+			foreach(GameObject gameObject in gameObjects)
 				gameObject.born = clock;
 			scene.AddRange(gameObjects);
-			foreach (GameObject gameObject in gameObjects)
-				foreach (MonoBehaviour behaviour in gameObject.components.OfType<MonoBehaviour>().ToList())
+			foreach(GameObject gameObject in gameObjects)
+				foreach(MonoBehaviour behaviour in gameObject.components.OfType<MonoBehaviour>().ToList())
 					Send(behaviour, "Awake");
 		}
 
@@ -126,20 +130,20 @@ namespace UnityEngine
 
 		internal static void Send(GameObject gameObject, string message, object argument)
 		{
-			foreach (MonoBehaviour behaviour in gameObject.components.OfType<MonoBehaviour>().ToList())
+			foreach(MonoBehaviour behaviour in gameObject.components.OfType<MonoBehaviour>().ToList())
 				Send(behaviour, message, argument);
 		}
 
 		static void Send(MonoBehaviour behaviour, string message, object argument = null)
 		{
 			MethodInfo method = behaviour.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-			if (method == null)
+			if(method == null)
 				return;
 			try
 			{
 				method.Invoke(behaviour, method.GetParameters().Length == 0 ? null : new[] { argument });
 			}
-			catch (TargetInvocationException e)
+			catch(TargetInvocationException e)
 			{
 				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
 			}
@@ -148,13 +152,13 @@ namespace UnityEngine
 		internal static void Run(MonoBehaviour owner, IEnumerator body)
 		{
 			var routine = new Routine { owner = owner, body = body };
-			if (Advance(routine))
+			if(Advance(routine))
 				routines.Add(routine);
 		}
 
 		static bool Advance(Routine routine)
 		{
-			if (!routine.body.MoveNext())
+			if(!routine.body.MoveNext())
 				return false;
 			routine.wait = routine.body.Current is WaitForSeconds wait ? wait.seconds : 0;
 			return true;
@@ -197,10 +201,10 @@ namespace UnityEngine
 			before = held;
 			held = new HashSet<string>();
 			axes.Clear();
-			foreach (string item in line.Split(',').Select(item => item.Trim()).Where(item => item != ""))
+			foreach(string item in line.Split(',').Select(item => item.Trim()).Where(item => item != ""))
 			{
 				string[] axis = item.Split('=');
-				if (axis.Length == 2)
+				if(axis.Length == 2)
 					axes[axis[0].Trim()] = float.Parse(axis[1], CultureInfo.InvariantCulture);
 				else
 					held.Add(item);

@@ -24,8 +24,8 @@ namespace UnityEngine
 			GameObject root = original as GameObject ?? ((Component)original).gameObject;
 			var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
 			Copy(root, map);
-			foreach (object copy in map.Values.ToList())
-				if (copy is Component)
+			foreach(object copy in map.Values.ToList())
+				if(copy is Component)
 					Relink(copy, map);
 			var clone = (GameObject)map[root];
 			clone.transform.parentTransform = null;
@@ -47,30 +47,30 @@ namespace UnityEngine
 			var copy = (GameObject)original.MemberwiseClone();
 			copy.components = original.components.Select(c => (Component)c.MemberwiseClone()).ToList();
 			map[original] = copy;
-			for (int i = 0; i < copy.components.Count; i++)
+			for(int i = 0; i < copy.components.Count; i++)
 				map[original.components[i]] = copy.components[i];
-			foreach (Transform child in original.transform.children)
+			foreach(Transform child in original.transform.children)
 				Copy(child.gameObject, map);
 		}
 
 		// References into the copied hierarchy point at the copies; assets stay shared.
 		static void Relink(object copy, Dictionary<object, object> map)
 		{
-			for (Type type = copy.GetType(); type != typeof(Object); type = type.BaseType)
-				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			for(Type type = copy.GetType(); type != typeof(Object); type = type.BaseType)
+				foreach(FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					object value = field.GetValue(copy);
-					if (value is Array array)
+					if(value is Array array)
 					{
 						array = (Array)array.Clone();
-						if (array is Object[] objects)
-							for (int i = 0; i < objects.Length; i++)
+						if(array is Object[] objects)
+							for(int i = 0; i < objects.Length; i++)
 								objects[i] = (Object)Map(objects[i], map);
 						field.SetValue(copy, array);
 					}
-					else if (value is List<Transform> children)
+					else if(value is List<Transform> children)
 						field.SetValue(copy, children.ConvertAll(child => (Transform)map[child]));
-					else if (value is Object)
+					else if(value is Object)
 						field.SetValue(copy, Map(value, map));
 				}
 		}
@@ -142,8 +142,7 @@ namespace UnityEngine
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-		public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(); }
-		public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>().FirstOrDefault(); }
+		public T GetComponentInChildren<T>() { return gameObject.GetComponentsInChildren<T>().FirstOrDefault(); }
 	}
 
 	public class Transform : Component, IEnumerable

@@ -41,29 +41,29 @@ namespace UnityEngine
 
 		internal static void Step()
 		{
-			foreach (Rigidbody body in Engine.Live(typeof(Rigidbody)))
+			foreach(Rigidbody body in Engine.Live(typeof(Rigidbody)))
 			{
 				body.transform.position = body.transform.position + body.velocity * Time.deltaTime;
 				body.velocity = body.velocity * System.MathF.Max(0, 1 - body.drag * Time.deltaTime);
 			}
 			var touching = new HashSet<(SphereCollider, SphereCollider)>();
 			List<SphereCollider> colliders = Engine.Live(typeof(SphereCollider)).Cast<SphereCollider>().ToList();
-			for (int i = 0; i < colliders.Count; i++)
-				for (int j = i + 1; j < colliders.Count; j++)
+			for(int i = 0; i < colliders.Count; i++)
+				for(int j = i + 1; j < colliders.Count; j++)
 				{
 					SphereCollider a = colliders[i], b = colliders[j];
 					bool trigger = a.isTrigger || b.isTrigger;
-					if ((a.transform.position - b.transform.position).magnitude >= a.radius + b.radius
+					if((a.transform.position - b.transform.position).magnitude >= a.radius + b.radius
 						|| (!trigger && a.rigidbody == null && b.rigidbody == null))
 						continue;
 					touching.Add((a, b));
-					if (!contacts.Contains((a, b)))
+					if(!contacts.Contains((a, b)))
 						Both(a, b, trigger ? "OnTriggerEnter" : "OnCollisionEnter");
-					if (trigger)
+					if(trigger)
 						Both(a, b, "OnTriggerStay");
 				}
-			foreach ((SphereCollider a, SphereCollider b) in contacts)
-				if (a != null && b != null && !touching.Contains((a, b)))
+			foreach((SphereCollider a, SphereCollider b) in contacts)
+				if(a != null && b != null && !touching.Contains((a, b)))
 					Both(a, b, a.isTrigger || b.isTrigger ? "OnTriggerExit" : "OnCollisionExit");
 			contacts = touching;
 		}
@@ -79,13 +79,13 @@ namespace UnityEngine
 		{
 			var hits = new List<RaycastHit>();
 			Vector3 unit = direction.normalized;
-			foreach (SphereCollider collider in Engine.Live(typeof(SphereCollider)))
+			foreach(SphereCollider collider in Engine.Live(typeof(SphereCollider)))
 			{
 				Vector3 to = collider.transform.position - origin;
 				float along = to.x * unit.x + to.y * unit.y + to.z * unit.z;
 				float miss = (to - unit * along).magnitude;
 				float depth = System.MathF.Sqrt(collider.radius * collider.radius - miss * miss);
-				if (miss <= collider.radius && along + depth >= 0)
+				if(miss <= collider.radius && along + depth >= 0)
 					hits.Add(new RaycastHit { point = origin + unit * System.MathF.Max(along - depth, 0), transform = collider.transform });
 			}
 			return hits.ToArray();
