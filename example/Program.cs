@@ -68,24 +68,19 @@ public static class Program
 		return gameObject;
 	}
 
-	static T Add<T>(GameObject gameObject) where T : Component, new()
-	{
-		return gameObject.AddComponent<T>();
-	}
-
 	static TextMesh Text(string name, string text, Vector3 position, bool active = true)
 	{
 		GameObject gameObject = Make(name, null, position);
-		Add<Renderer>(gameObject).material = new Material("Font");
+		gameObject.AddComponent<Renderer>().material = new Material("Font");
 		gameObject.SetActive(active);
-		var textMesh = Add<TextMesh>(gameObject);
+		var textMesh = gameObject.AddComponent<TextMesh>();
 		textMesh.text = text;
 		return textMesh;
 	}
 
 	static SphereCollider Collider(GameObject gameObject, float radius, bool isTrigger)
 	{
-		var collider = Add<SphereCollider>(gameObject);
+		var collider = gameObject.AddComponent<SphereCollider>();
 		collider.radius = radius;
 		collider.isTrigger = isTrigger;
 		return collider;
@@ -94,15 +89,15 @@ public static class Program
 	static void Common()
 	{
 		GameObject camera = Make("Main Camera", null, new Vector3(0, 0, -10));
-		Add<Camera>(camera);
-		Add<AudioSource>(camera);
-		Add<PersistentConfiguration>(Make("PersistentConfiguration"));
+		camera.AddComponent<Camera>();
+		camera.AddComponent<AudioSource>();
+		Make("PersistentConfiguration").AddComponent<PersistentConfiguration>();
 	}
 
 	static GameObject Mesh(string name, Transform parent)
 	{
 		GameObject gameObject = Make(name, parent);
-		Add<Renderer>(gameObject).material = new Material(name);
+		gameObject.AddComponent<Renderer>().material = new Material(name);
 		return gameObject;
 	}
 
@@ -115,7 +110,7 @@ public static class Program
 	{
 		GameObject gameObject = Make(title);
 		Collider(gameObject, 1, true);
-		var powerUp = Add<PowerUp>(gameObject);
+		var powerUp = gameObject.AddComponent<PowerUp>();
 		powerUp.title = title;
 		powerUp.healthAdd = health;
 		powerUp.speedAdd = speed;
@@ -128,26 +123,26 @@ public static class Program
 	{
 		GameObject playerObject = Make("Player");
 		playerObject.layer = 8;
-		Add<Rigidbody>(playerObject).drag = 5;
+		playerObject.AddComponent<Rigidbody>().drag = 5;
 		Collider(playerObject, 0.5f, false);
-		var player = Add<Player>(playerObject);
+		var player = playerObject.AddComponent<Player>();
 		Transform parts = playerObject.transform;
 		player.myScreenMesh = Mesh("ScreenMesh", parts);
 		player.visibilityMarker = Mesh("VisibilityMarker", parts);
 		player.laserCooldownVisual = Mesh("LaserCooldown", parts);
-		player.targetLine = Add<LineRenderer>(Make("TargetLine", parts));
-		player.laserLine = Add<LineRenderer>(Make("LaserLine", parts));
+		player.targetLine = Make("TargetLine", parts).AddComponent<LineRenderer>();
+		player.laserLine = Make("LaserLine", parts).AddComponent<LineRenderer>();
 		player.takingDamageIndicator = Make("DamageIndicator", parts);
-		Add<ParticleEmitter>(player.takingDamageIndicator);
-		player.audioSourceHit = Add<AudioSource>(player.takingDamageIndicator);
+		player.takingDamageIndicator.AddComponent<ParticleEmitter>();
+		player.audioSourceHit = player.takingDamageIndicator.AddComponent<AudioSource>();
 		player.sfxDies = Clip("Dies");
 		player.sfxPowerUp = Clip("PowerUp");
 		player.sfxShoot = Clip("Shoot");
 		player.sfxHit = Clip("Hit");
 		player.sfxLostScore = Clip("LostScore");
 		player.particleSystemHitPrefab = Make("HitEffect");
-		Add<ParticleSystem>(player.particleSystemHitPrefab).duration = 0.5f;
-		Add<ParticleSystemOneShot>(player.particleSystemHitPrefab);
+		player.particleSystemHitPrefab.AddComponent<ParticleSystem>().duration = 0.5f;
+		player.particleSystemHitPrefab.AddComponent<ParticleSystemOneShot>();
 		player.laserCooldown = 2;
 		player.laserVisibleTime = 1;
 		player.laserHitEnemyCooldown = 1;
@@ -159,24 +154,24 @@ public static class Program
 		player.laserLineVisibilityEasing = EaseType.QuadOut;
 		player.laserKnockback = 100;
 		GameObject shot = Make("Projectile");
-		Add<Rigidbody>(shot);
+		shot.AddComponent<Rigidbody>();
 		Collider(shot, 0.2f, false);
-		player.projectilePrefab = Add<Projectile>(shot);
+		player.projectilePrefab = shot.AddComponent<Projectile>();
 		player.projectilePrefab.speed = 200;
 		player.projectilePrefab.knockback = 100;
 		player.projectilePrefab.stun = 1;
 		
 		PowerUp[] powerUps = { PowerUp("Health", 0.5f, 0, 0), PowerUp("Speed", 0, 5, 0), PowerUp("Score", 0, 0, 1) };
 		TextMesh vanishingText = Text("VanishingText", "", Vector3.zero);
-		Add<VanishingText>(vanishingText.gameObject);
-		var managerPrefab = Add<GameManager>(Make("GameManager"));
+		vanishingText.gameObject.AddComponent<VanishingText>();
+		var managerPrefab = Make("GameManager").AddComponent<GameManager>();
 		managerPrefab.timeLeft = RoundTime;
 		managerPrefab.winScore = WinScore;
 		
 		Engine.Levels["Title"] = () =>
 		{
 			Common();
-			var title = Add<TitleScreen>(Make("TitleScreen"));
+			var title = Make("TitleScreen").AddComponent<TitleScreen>();
 			title.gameManagerPrefab = managerPrefab;
 			title.descriptionText = Text("Description", "Hide and shoot: a round lasts {0} s and {1} points win. Action1 starts, escape quits, M mutes.", Vector3.zero);
 		};
@@ -185,8 +180,8 @@ public static class Program
 			Common();
 			GameObject level = Make("Level");
 			foreach(Vector3 place in new[] { new Vector3(-6, 2), new Vector3(6, -2), new Vector3(0, 3) })
-				Add<HidingPlace>(Collider(Make("HidingPlace", level.transform, place), 1.5f, true).gameObject);
-			var manager = Add<GameManager>(Make("GameManager", level.transform));
+				Collider(Make("HidingPlace", level.transform, place), 1.5f, true).gameObject.AddComponent<HidingPlace>();
+			var manager = Make("GameManager", level.transform).AddComponent<GameManager>();
 			manager.level = level.transform;
 			manager.timeLeft = RoundTime;
 			manager.winScore = WinScore;

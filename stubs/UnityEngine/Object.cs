@@ -21,7 +21,7 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original)
 		{
-			GameObject root = original as GameObject ?? ((Component)original).gameObject;
+			GameObject root = GameObjectOf(original);
 			var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
 			Copy(root, map);
 			foreach(object copy in map.Values.ToList())
@@ -36,10 +36,15 @@ namespace UnityEngine
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
 			Object clone = Instantiate(original);
-			Transform transform = (clone as GameObject ?? ((Component)clone).gameObject).transform;
+			Transform transform = GameObjectOf(clone).transform;
 			transform.position = position;
 			transform.rotation = rotation;
 			return clone;
+		}
+
+		static GameObject GameObjectOf(Object obj)
+		{
+			return obj as GameObject ?? ((Component)obj).gameObject;
 		}
 
 		static void Copy(GameObject original, Dictionary<object, object> map)
@@ -82,12 +87,12 @@ namespace UnityEngine
 
 		public static void Destroy(Object obj)
 		{
-			Engine.doomed.Add(obj as GameObject ?? ((Component)obj).gameObject);
+			Engine.doomed.Add(GameObjectOf(obj));
 		}
 
 		public static void DontDestroyOnLoad(Object target)
 		{
-			(target as GameObject ?? ((Component)target).gameObject).kept = true;
+			GameObjectOf(target).kept = true;
 		}
 
 		public static Object[] FindSceneObjectsOfType(Type type)
