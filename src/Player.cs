@@ -283,7 +283,7 @@ public class Player : MonoBehaviour
 		{
 			laserLine.useWorldSpace = true;
 			laserLine.SetPosition(0, transform.position);
-			laserLine.SetPosition(1, (Vector3)targetDirection * Screen.width);
+			laserLine.SetPosition(1, transform.position + (Vector3)targetDirection * Screen.width);
 			
 		}
 		laserLineVisibilityCountdown = laserLineVisibilityTime;
@@ -339,7 +339,7 @@ public class Player : MonoBehaviour
 	public void SetLayer(int layer)
 	{
 		gameObject.layer = layer;
-		foreach(Transform tr in this.GetComponentInChildren<Transform>())
+		foreach(Transform tr in this.GetComponentsInChildren<Transform>())
 		{
 			tr.gameObject.layer = layer;
 		}

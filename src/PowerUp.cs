@@ -42,9 +42,12 @@ public class PowerUp : MonoBehaviour
 				
 			GameManager.Instance.CreateActionText(this.title, transform.position, player.Color);
 			
-			// The health setter clamps to 0..1, and the Score setter can end the round.
+			// The health setter clamps to 0..1, and the Score setter can end the round. The fire rate
+			// adds shots per second, the inverse of the laser cooldown.
 			player.CurrentHealth += healthAdd;
 			player.normalWalkingSpeed += speedAdd;
+			player.laserKnockback += knockbackAdd;
+			player.laserCooldown = 1 / (1 / player.laserCooldown + fireRateAdd);
 			player.Score += scoreAdd;
 			
 			if(player.sfxPowerUp != null)

@@ -345,11 +345,15 @@ public class GameTests
 	{
 		Round();
 		P(1).CurrentHealth = 0.5f;
+		game.powerups[0].knockbackAdd = 10;
+		game.powerups[0].fireRateAdd = 0.5f;
 		foreach(PowerUp powerUp in game.powerups)
 			Object.Instantiate(powerUp, P(1).transform.position, Quaternion.identity);
 		string shown = Type("");
 		Assert.Equal(1, P(1).CurrentHealth);
 		Assert.Equal(25, P(1).normalWalkingSpeed);
+		Assert.Equal(110, P(1).laserKnockback);
+		Assert.Equal(1, P(1).laserCooldown);
 		Assert.Equal(1, P(1).Score);
 		Assert.Contains("VanishingText: Health", shown);
 		Assert.Contains("sound PowerUp", shown);
