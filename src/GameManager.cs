@@ -50,21 +50,21 @@ public class GameManager : MonoBehaviour
 		
 		nextPowerupCountdown = powerUpCountdown;
 		
-		// scaleX is the aspect ratio of two design screens side by side: 3840/1080 ≈ 3.56. A
+		// The design aspect ratio is that of two design screens side by side: 3840/1080 ≈ 3.56. A
 		// 1920x1080 window gives 1.78, so ScaleFactor is 0.5 and the level is squeezed to half
 		// width.
-		float scaleX = (defaultSingleScreenWidth * 2) / defaultScreenHeight;
-		float scaleY = ((float)Screen.width / (float)Screen.height);
+		float designAspectRatio = (defaultSingleScreenWidth * 2) / defaultScreenHeight;
+		float screenAspectRatio = (float)Screen.width / Screen.height;
 		
 		// The level's width changes only when the ratios differ.
-		if(scaleX != scaleY)
+		if(designAspectRatio != screenAspectRatio)
 		{
-			ScaleFactor = scaleY / scaleX;
+			ScaleFactor = screenAspectRatio / designAspectRatio;
 			
-			Vector3 tmp = level.transform.localScale;
-			tmp.x *= ScaleFactor;
+			Vector3 scale = level.transform.localScale;
+			scale.x *= ScaleFactor;
 			
-			level.transform.localScale = tmp;
+			level.transform.localScale = scale;
 		}
 		
 		CreatePlayers();
@@ -132,7 +132,7 @@ public class GameManager : MonoBehaviour
 			Random.Range(-limitX, limitX),
 			Random.Range(-limitY, limitY));
 
-		var obj = Instantiate(
+		Instantiate(
 			powerUpPrefab, 
 			randomPosition, 
 			powerUpPrefab.transform.rotation);
