@@ -217,7 +217,7 @@ public class Player : MonoBehaviour
 		{
 			targetDirection = targetDirection.normalized;
 			
-			targetLine.SetPosition(1, (Vector3)targetDirection * Screen.width);
+			targetLine.SetPosition(1, targetDirection * Screen.width);
 			targetLine.enabled = true;
 			
 			// The alpha rises as the cooldown runs out. With a 2 s cooldown and 1 s left, the
@@ -276,7 +276,7 @@ public class Player : MonoBehaviour
 		{
 			laserLine.useWorldSpace = false;
 			laserLine.SetPosition(0, Vector3.zero);
-			laserLine.SetPosition(1, (Vector3)targetDirection * Screen.width);
+			laserLine.SetPosition(1, targetDirection * Screen.width);
 			
 		}
 		else
@@ -586,14 +586,12 @@ public class Player : MonoBehaviour
 		
 		if(this.particleSystemHitPrefab != null)
 		{
-			Quaternion myRotation = Quaternion.identity;
-
 			// The effect is placed 2 units toward the camera so it draws in front, and it is
 			// parented so it follows the player.
 			GameObject obj = 
 				Instantiate(this.particleSystemHitPrefab, 
 					hitPosition + Vector3.back * 2, 
-					myRotation) 
+					Quaternion.identity) 
 				as GameObject;
 			
 			obj.transform.parent = transform;

@@ -19,7 +19,7 @@ public class Projectile : MonoBehaviour
 		// Normalising makes speed alone set the force. The same direction scales the knockback in
 		// the collision below.
 		this.direction.Normalize();
-		rigidbody.AddForce((Vector3)direction * speed);
+		rigidbody.AddForce(direction * speed);
 	}
 
 	// Update is called once per frame
