@@ -212,8 +212,8 @@ public class Player : MonoBehaviour
 			this.stealthMode ? this.stealthModeSpeed : this.normalWalkingSpeed;
 		
 		// The stick must pass setDirectionDeathZone to aim or fire.
-		bool directionDirtyEnough = targetDirection.magnitude > this.setDirectionDeathZone;
-		if(directionDirtyEnough && !this.LaserVisible) //Calculate targetline
+		bool directionPastDeadZone = targetDirection.magnitude > this.setDirectionDeathZone;
+		if(directionPastDeadZone && !this.LaserVisible) //Calculate targetline
 		{
 			targetDirection = targetDirection.normalized;
 			
@@ -237,7 +237,7 @@ public class Player : MonoBehaviour
 		if(this.StunTime <= 0)
 		{
 			rigidbody.AddRelativeForce(new Vector3(movementXAxis, movementYAxis, 0) * currentWalkingSpeed);
-			if(directionDirtyEnough && Input.GetButtonDown(triggerString) && currentLaserCooldown <= 0)
+			if(directionPastDeadZone && Input.GetButtonDown(triggerString) && currentLaserCooldown <= 0)
 			{
 				ShootLaser(targetDirection);
 			}
