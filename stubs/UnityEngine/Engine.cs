@@ -11,7 +11,7 @@ namespace UnityEngine
 {
 	public static class Engine
 	{
-		public static float FrameStep = 0.05f;
+		public const float FrameStep = 0.05f;
 		public static readonly Dictionary<string, Action> Levels = new Dictionary<string, Action>();
 		public static string LoadedLevel { get; private set; }
 		public static bool Quitting { get; internal set; }
